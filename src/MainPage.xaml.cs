@@ -14,6 +14,7 @@ namespace BombDefuse
         /// </summary>
         int score = -1, bomb ,sec = 9 , b1=0,b2=0,b3=0,b4=0 , hightscore = 0 ;
         private bool h1= true , h2=true , h3=true ;
+        private bool popped = false;
         public MainPage()
         {
             InitializeComponent();
@@ -44,11 +45,11 @@ namespace BombDefuse
             btnNext.Clicked += BtnNext_Clicked;
             PlayAgain();
             nextPlay();
-            // Fires every second for the life of the page, because it always returns true. The
+            // Fires every second until the page is popped, then returns false so it stops. The
             // countdown only advances while fewer than three of b1..b4 are set. Lose sets all
             // four, so after a loss or a win the clock freezes.
             Device.StartTimer(TimeSpan.FromSeconds(1), () => {
-                if (b1 + b2+ b3 +b4 < 3)
+                if (!popped && b1 + b2+ b3 +b4 < 3)
                 {
                     if (sec > 0)
                     {
@@ -62,7 +63,7 @@ namespace BombDefuse
                     // between 0 and 9.
                     time.Text = "Remaining Time: 00:0" + sec.ToString();
                 }
-                return true;
+                return !popped;
             });
         }
 
@@ -77,6 +78,7 @@ namespace BombDefuse
                 if (answer == true)
                 {
                     await Navigation.PopAsync();
+                    popped = true;
                 }
             });
             return true;
