@@ -28,9 +28,9 @@ namespace BombDefuse
             {
                hightscore=Convert.ToInt32( Application.Current.Properties["hightscore"]);
             }
-            facebook.Image = (FileImageSource)loadImage("faba.png");
-            twitter.Image = (FileImageSource)loadImage("tihai.png");
-            github.Image = (FileImageSource)loadImage("gitba.png");
+            facebook.Image = loadImage("faba.png");
+            twitter.Image = loadImage("tihai.png");
+            github.Image = loadImage("gitba.png");
             btn1.Released += Btn1_Released;
             btn2.Released += Btn2_Released;
             btn3.Released += Btn3_Released;
