@@ -18,11 +18,11 @@ namespace BombDefuse
         public MainPage()
         {
             InitializeComponent();
-            F.Source = ImageSource.FromFile(loadImage("a.png"));
-            F.Source = ImageSource.FromFile(loadImage("b.png"));
-            F.Source = ImageSource.FromFile(loadImage("c.png"));
-            F.Source = ImageSource.FromFile(loadImage("d.png"));
-            F.Source = ImageSource.FromFile(loadImage("e.png"));
+            bombImage.Source = ImageSource.FromFile(loadImage("a.png"));
+            bombImage.Source = ImageSource.FromFile(loadImage("b.png"));
+            bombImage.Source = ImageSource.FromFile(loadImage("c.png"));
+            bombImage.Source = ImageSource.FromFile(loadImage("d.png"));
+            bombImage.Source = ImageSource.FromFile(loadImage("e.png"));
             // Restores the best score saved by Lose in the application properties.
             if (Application.Current.Properties.ContainsKey("hightscore"))
             {
@@ -91,7 +91,7 @@ namespace BombDefuse
             bomb =0; score = -1; b1 = 0; b2 = 0; b3 = 0; b4 = 0; sec = 9;
            
             title.Text = "DEFUSE THE BOMB!";
-            F.Source = ImageSource.FromFile(loadImage("a.png"));
+            bombImage.Source = ImageSource.FromFile(loadImage("a.png"));
         }
         private void BtnNext_Clicked(object sender, EventArgs e)
         {
@@ -132,7 +132,7 @@ namespace BombDefuse
             DisableBB(true);
             time.Text = "Remaining Time: 00:0" + sec.ToString();
             title.Text = "DEFUSE THE BOMB!";
-            F.Source = ImageSource.FromFile(loadImage("a.png"));
+            bombImage.Source = ImageSource.FromFile(loadImage("a.png"));
             DisableAllB(false);
             btnNext.IsVisible = false;
             score++;
@@ -143,7 +143,7 @@ namespace BombDefuse
             Random r = new Random();
             // Random.Next excludes its upper bound, so bomb is 1..4, one value per button.
             bomb = r.Next(1, 5);
-            gg.Text = "Score: " + score + " Best: "+hightscore;
+            scoreLabel.Text = "Score: " + score + " Best: "+hightscore;
             btnNext.Text = "NEXT";
         }
         private void Playing(Button btn)
@@ -170,7 +170,7 @@ namespace BombDefuse
             title.Text = "BOMB EXPLODED 💥";
             btnNext.IsVisible = true;
             DisableAllB(true);
-            F.Source = ImageSource.FromFile(loadImage("dims.png"));
+            bombImage.Source = ImageSource.FromFile(loadImage("dims.png"));
             // Only a higher score is stored. hightscore is read back so the next nextPlay shows
             // the new best.
             if (score>hightscore)
@@ -282,22 +282,22 @@ namespace BombDefuse
         /// </summary>
         private void Btn4_Pressed(object sender, EventArgs e)
         {
-            F.Source = ImageSource.FromFile(loadImage("e.png"));
+            bombImage.Source = ImageSource.FromFile(loadImage("e.png"));
             DisableAllExcep1B("b4", true);
         }
         private void Btn3_Pressed(object sender, EventArgs e)
         {
-            F.Source = ImageSource.FromFile(loadImage("d.png"));
+            bombImage.Source = ImageSource.FromFile(loadImage("d.png"));
             DisableAllExcep1B("b3", true);
         }
         private void Btn2_Pressed(object sender, EventArgs e)
         {
-            F.Source = ImageSource.FromFile(loadImage("c.png"));
+            bombImage.Source = ImageSource.FromFile(loadImage("c.png"));
             DisableAllExcep1B("b2", true);
         }
         private void Btn1_Pressed(object sender, EventArgs e)
         {
-            F.Source = ImageSource.FromFile(loadImage("b.png"));
+            bombImage.Source = ImageSource.FromFile(loadImage("b.png"));
             DisableAllExcep1B("b1", true);
         }
         private void Btn5_Released(object sender, EventArgs e)
@@ -310,13 +310,13 @@ namespace BombDefuse
         private void Btn4_Released(object sender, EventArgs e)
         {
             DisableAllB(false);
-            F.Source = ImageSource.FromFile(loadImage("a.png"));
+            bombImage.Source = ImageSource.FromFile(loadImage("a.png"));
             Playing(btn4);
         }
         private void Btn3_Released(object sender, EventArgs e)
         {
             DisableAllB(false);
-            F.Source = ImageSource.FromFile(loadImage("a.png"));
+            bombImage.Source = ImageSource.FromFile(loadImage("a.png"));
             Playing(btn3);
         }
         private void help3_Clicked(object sender, EventArgs e)
@@ -519,13 +519,13 @@ namespace BombDefuse
         private void Btn2_Released(object sender, EventArgs e)
         {
             DisableAllB(false);
-            F.Source = ImageSource.FromFile(loadImage("a.png"));
+            bombImage.Source = ImageSource.FromFile(loadImage("a.png"));
             Playing(btn2);
         }
         private void Btn1_Released(object sender, EventArgs e)
         {
             DisableAllB(false);
-            F.Source = ImageSource.FromFile(loadImage("a.png"));
+            bombImage.Source = ImageSource.FromFile(loadImage("a.png"));
             Playing(btn1);
         }
         private void play(bool start)

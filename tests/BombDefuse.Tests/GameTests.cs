@@ -34,7 +34,7 @@ namespace BombDefuse.Tests
 
         Button Btn(int number) => Find<Button>("btn" + number);
 
-        string Picture => ((FileImageSource)Find<Image>("F").Source).File;
+        string Picture => ((FileImageSource)Find<Image>("bombImage").Source).File;
 
         int Bomb => (int)typeof(MainPage).GetField("bomb", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(phone.App.MainPage);
 
@@ -76,7 +76,7 @@ namespace BombDefuse.Tests
             Assert.Equal("BOMB EXPLODED 💥", Text("title"));
             Assert.False(Btn(Safe[0]).IsEnabled);
             Tap("btnNext");
-            Assert.Equal("Score: 0 Best: 1", Text("gg"));
+            Assert.Equal("Score: 0 Best: 1", Text("scoreLabel"));
             Assert.Equal("Remaining Time: 00:09", Text("time"));
         }
 
@@ -110,7 +110,7 @@ namespace BombDefuse.Tests
             Assert.Equal("Remaining Time: 00:09", Text("time"));
             Assert.False(Find<Button>("help1").IsEnabled);
             Tap("btnNext");
-            Assert.Equal("Score: 1 Best: 0", Text("gg"));
+            Assert.Equal("Score: 1 Best: 0", Text("scoreLabel"));
             Assert.Equal(Color.White, Btn(Safe[0]).BackgroundColor);
             Assert.True(Find<Button>("help1").IsEnabled);
             Assert.False(Find<Button>("help3").IsEnabled);
@@ -137,11 +137,11 @@ namespace BombDefuse.Tests
             Tap("btnNext");
             Tap("btn" + Bomb);
             Tap("btnNext");
-            Assert.Equal("Score: 0 Best: 1", Text("gg"));
+            Assert.Equal("Score: 0 Best: 1", Text("scoreLabel"));
             Tap("btn" + Bomb);
             phone.Type("quit");
             phone = new Phone(folder, screen);
-            Assert.Equal("Score: 0 Best: 1", Text("gg"));
+            Assert.Equal("Score: 0 Best: 1", Text("scoreLabel"));
         }
 
         [Fact]
